@@ -1,0 +1,15 @@
+namespace pelvovo.DeployApp
+{
+    public enum ManagerStatus
+    {
+        
+        Connect,
+        Login,
+        EnableDevMode,
+        DisableAppSecurity,
+        UploadFile,
+        AddingInstance,
+        Done,
+        Error
+    }
+}

@@ -1,0 +1,4 @@
+namespace pelvovo.DeployApp
+{
+    public delegate void ManagerStatusChannged(object source, ManagerStatus status);
+}

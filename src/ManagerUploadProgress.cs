@@ -1,0 +1,4 @@
+namespace pelvovo.DeployApp
+{
+    public delegate void ManagerUploadProgress(object source, int progress);
+}
