@@ -36,7 +36,13 @@ namespace pelvovo.DeployApp.Tests
             manager.StartInfo = new ProcessStartInfo( "dotnet", string.Format( "\"{0}\" --urls http://127.0.0.1:{1} --dir \"{2}\"", dll, Port, Dir ) );
             manager.StartInfo.UseShellExecute = false;
             manager.StartInfo.RedirectStandardOutput = true;
-            manager.OutputDataReceived += ( sender, e ) => listening.Set();
+            manager.OutputDataReceived += ( sender, e ) =>
+            {
+                if( e.Data != null && e.Data.Contains( "listening" ) )
+                {
+                    listening.Set();
+                }
+            };
             manager.Start();
             manager.BeginOutputReadLine();
             if( !listening.WaitOne( 30000 ) )
