@@ -119,6 +119,7 @@ namespace pelvovo.DeployApp
                         showBanner = false;
                         break;
                     case "--remoteMachine":
+                    case "--remoteTarget":
                         remoteAddress = value;
                         break;
                     case "--appName":
@@ -281,7 +282,7 @@ namespace pelvovo.DeployApp
                 return false;
             }
 
-            if( valueStart > valueLength )
+            if( valueLength == 0 )
             {
                 return false;
             }

@@ -7,6 +7,9 @@ namespace pelvovo.DeployApp
     internal class Program
     {
         public static AppArguments arguments = new AppArguments();
+
+        // set while the connection to the manager is being made
+        private static bool connecting;
         
         static int Main(string[] args)
         {
@@ -60,7 +63,8 @@ namespace pelvovo.DeployApp
             catch (Exception ex)
             {
                 Console.Error.WriteLine(ex.InnerException == null ? ex.Message : ex.InnerException.Message);
-                exitCode = 1;
+                // in Visual Studio mode, a manager that cannot be reached fails no build
+                exitCode = (arguments.VSMode && connecting) ? 0 : 1;
             }
             return exitCode;
         }
@@ -70,6 +74,7 @@ namespace pelvovo.DeployApp
             {
                 case ManagerStatus.Connect:
                     Console.Write("Connecting to manager............................ ");
+                    connecting = true;
                     break;
                 case ManagerStatus.Login:
                     Console.Write("Logging in to managers app interface............. ");
@@ -88,6 +93,7 @@ namespace pelvovo.DeployApp
                     break;
                 case ManagerStatus.Done:
                     Console.WriteLine("done");
+                    connecting = false;
                     break;
                 case ManagerStatus.Error:
                     Console.WriteLine("failed");

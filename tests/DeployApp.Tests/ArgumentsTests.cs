@@ -52,5 +52,18 @@ namespace pelvovo.DeployApp.Tests
             Assert.Contains( "at least than 1000", Refusal( "--noBanner", "--remoteMachine=127.0.0.1", "--appName=a", "--appBinary=" + binary, "--timeOut=999" ) );
             Assert.Contains( "empty password", Refusal( "--noBanner", "--remoteMachine=127.0.0.1", "--appName=a", "--appBinary=" + binary, "--password=" ) );
         }
+
+        [Fact]
+        public void VSMode_TakesTheAddressBetweenTheSemicolonAndTheSpace()
+        {
+            string binary = Path.GetTempFileName();
+            AppArguments arguments = new AppArguments();
+            arguments.Parse( new string[] { "--noBanner", "--vsMode", "--appName=a", "--appBinary=" + binary, "--remoteTarget=VS:1461048468;127.0.0.1 (username=pi, port=22, authentication=Password)" } );
+            arguments.ValideParams();
+            Assert.Equal( "127.0.0.1", arguments.RemoteAddress );
+
+            Assert.Contains( "cannot be parsed", Refusal( "--noBanner", "--vsMode", "--appName=a", "--appBinary=" + binary, "--remoteTarget=VS:1461048468" ) );
+            Assert.Contains( "cannot be parsed", Refusal( "--noBanner", "--vsMode", "--appName=a", "--appBinary=" + binary, "--remoteTarget=VS:1461048468; (username=pi)" ) );
+        }
     }
 }
