@@ -250,10 +250,12 @@ namespace pelvovo.DeployApp
                 int length = (int)fs.Length;
                 byte[] value = new byte[length];
                 fs.Read(value, 0, length);
+                fs.Close();
                 WebClient client = new WebClient();
 
                 client.UploadProgressChanged += new UploadProgressChangedEventHandler(httpClient_UploadProgressChanged);
                 ExecTask(client.UploadDataTaskAsync(new Uri(uri), value));
+                client.Dispose();
                 string responseRaw = Recv();
 
                 JavaScriptSerializer serializer = new JavaScriptSerializer();
@@ -369,6 +371,7 @@ namespace pelvovo.DeployApp
         // Execute the given task if no callback has been set. Else, the callback
         // is triggerted repeatedly until the teask had finished. Since there is
         // no wait option that takes a callback, we have todo it oursevels.
+        // Either way, the exception of a failed or cancelled task is thrown.
         //------------------------------------------------------------------------
         private void ExecTask( Task task )
         {
@@ -382,6 +385,7 @@ namespace pelvovo.DeployApp
                 {
                     OnKeepAlive( this );
                 }
+                task.Wait();
             }
         }
 
@@ -398,31 +402,38 @@ namespace pelvovo.DeployApp
         }
 
         //------------------------------------------------------------------------
-        // Send the given message
+        // Send the given message, within the timeout
         //------------------------------------------------------------------------
         public void Send( string msg )
         {
+            timeOut = new CancellationTokenSource( args.TimeOutMS );
             Task task = websocket.SendAsync( new ArraySegment<byte>( Encoding.UTF8.GetBytes( msg ) ), WebSocketMessageType.Text, true, timeOut.Token );
             ExecTask( task );
         }
 
         //------------------------------------------------------------------------
-        // Receives a message up to the given maximum size
+        // Receives a message, within the timeout, in as many frames as it takes.
+        // The buffer starts with the given size and grows for a longer message.
         //------------------------------------------------------------------------
         public string Recv( int maxSize = 1024 )
         {
             int numRead = 0;
 
             Task<WebSocketReceiveResult> task;
-            var buffer = new ArraySegment<byte>( new byte[maxSize] );
+            var buffer = new byte[maxSize];
+            timeOut = new CancellationTokenSource( args.TimeOutMS );
             do
             {
-                task = websocket.ReceiveAsync( buffer, timeOut.Token );
+                if( numRead == buffer.Length )
+                {
+                    Array.Resize( ref buffer, buffer.Length * 2 );
+                }
+                task = websocket.ReceiveAsync( new ArraySegment<byte>( buffer, numRead, buffer.Length - numRead ), timeOut.Token );
                 ExecTask( task );
                 numRead += task.Result.Count;
             } while( !task.Result.EndOfMessage );
 
-            return Encoding.UTF8.GetString( buffer.Array, 0, task.Result.Count );
+            return Encoding.UTF8.GetString( buffer, 0, numRead );
         }
 
         //------------------------------------------------------------------------
@@ -432,6 +443,7 @@ namespace pelvovo.DeployApp
         public void Login()
         {
             string response = "";
+            auth = WebSocketAuthentication.None;
             while( IsAuthentictaing( response ) )
             {
                 response = Recv();

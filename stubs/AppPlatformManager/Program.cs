@@ -5,7 +5,8 @@
 // other machine and runs nothing that is uploaded.
 //
 // Arguments: --urls URL (where it listens), --password PASSWORD (default pwd) and
-// --dir FOLDER (where the uploads are stored, default the current folder).
+// --dir FOLDER (where the uploads are stored, default the current folder). It sends each
+// message in frames of at most FRAME_SIZE bytes, as a websocket peer may split a message.
 //---------------------------------------------------------------------------------------
 using System;
 using System.Collections.Concurrent;
@@ -28,6 +29,8 @@ namespace pelvovo.AppPlatformManager
     {
         // the index of TM_ERROR_INST_EXISTS in the manager's error table
         private const int TM_ERROR_INST_EXISTS = 21;
+
+        private const int FRAME_SIZE = 16;
 
         private static string password;
         private static string dir;
@@ -185,12 +188,16 @@ namespace pelvovo.AppPlatformManager
         }
 
         //------------------------------------------------------------------------
-        // Sends the given object as one JSON text message
+        // Sends the given object as one JSON text message, split into frames
         //------------------------------------------------------------------------
-        private static Task Send( WebSocket websocket, object message )
+        private static async Task Send( WebSocket websocket, object message )
         {
             byte[] json = Encoding.UTF8.GetBytes( JsonSerializer.Serialize( message ) );
-            return websocket.SendAsync( new ArraySegment<byte>( json ), WebSocketMessageType.Text, true, CancellationToken.None );
+            for( int offset = 0; offset < json.Length; offset += FRAME_SIZE )
+            {
+                int count = Math.Min( FRAME_SIZE, json.Length - offset );
+                await websocket.SendAsync( new ArraySegment<byte>( json, offset, count ), WebSocketMessageType.Text, offset + count == json.Length, CancellationToken.None );
+            }
         }
     }
 }

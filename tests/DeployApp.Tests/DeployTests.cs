@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Threading;
 using Xunit;
 
 namespace pelvovo.DeployApp.Tests
@@ -58,21 +60,50 @@ namespace pelvovo.DeployApp.Tests
             Assert.False( File.Exists( Path.Combine( manager.Dir, "Refused" ) ) );
         }
 
-        [Fact]
-        public void Connect_CallsKeepAliveWhileWaiting()
+        //------------------------------------------------------------------------
+        // The login data the stand-in accepts
+        //------------------------------------------------------------------------
+        private static AuthStruct Auth()
         {
-            AppArguments arguments = new AppArguments();
-            arguments.RemoteAddress = "127.0.0.1:" + manager.Port;
             AuthStruct authStruct = new AuthStruct();
             authStruct.App = "manager";
             authStruct.Password = "pwd";
+            return authStruct;
+        }
+
+        [Fact]
+        public void Connect_CallsKeepAliveWhileWaiting_AndFailsWithTheConnection()
+        {
+            AppArguments arguments = new AppArguments();
+            arguments.RemoteAddress = "127.0.0.1:" + manager.Port;
 
             int keepAlives = 0;
             Manager caller = new Manager( arguments );
             caller.OnKeepAlive += source => keepAlives++;
-            caller.Connect( authStruct );
+            caller.Connect( Auth() );
 
             Assert.True( keepAlives > 0 );
+
+            // a manager that cannot be reached fails the connect step itself
+            List<ManagerStatus> statuses = new List<ManagerStatus>();
+            arguments.RemoteAddress = "127.0.0.1:" + ManagerStandIn.FreePort();
+            caller.OnStatusChanged += ( source, status ) => statuses.Add( status );
+            Assert.ThrowsAny<Exception>( () => caller.Connect( Auth() ) );
+            Assert.Equal( "Connect Error", string.Join( " ", statuses ) );
+        }
+
+        [Fact]
+        public void Steps_EachHaveTheWholeTimeOut()
+        {
+            AppArguments arguments = new AppArguments();
+            arguments.RemoteAddress = "127.0.0.1:" + manager.Port;
+            arguments.TimeOutMS = 2000;
+
+            Manager caller = new Manager( arguments );
+            caller.Connect( Auth() );
+            // longer than the time-out, as a slow upload takes
+            Thread.Sleep( 3000 );
+            caller.EnableDeveloperMode();
         }
     }
 }
