@@ -36,10 +36,9 @@ namespace pelvovo.DeployApp
             var bytes = Encoding.UTF8.GetBytes(s);
 
             // Hash
-            var sha256 = new System.Security.Cryptography.SHA256Managed();
-            var hash1 = sha256.ComputeHash(bytes);
-            var hex1 = BitConverter.ToString(hash1).Replace("-",string.Empty).ToLower();
-            digest = hex1;
+            var sha256 = new SHA256Managed();
+            var hash = sha256.ComputeHash(bytes);
+            digest = BitConverter.ToString(hash).Replace("-",string.Empty).ToLower();
         }
     }
 }
