@@ -242,10 +242,8 @@ namespace pelvovo.DeployApp
                 if( OnStatusChanged != null ) OnStatusChanged( this, ManagerStatus.UploadFile );
                 string uploadID = GetUploadID();
 
-                string filename = appName;
-
                 string uri = string.Format("http://{0}/manager/upload?service-id={1}&file-name={2}&post-id={3}&title={4}&no-execute=1",
-                                            args.RemoteAddress, filename, filename, uploadID, appName);
+                                            args.RemoteAddress, appName, appName, uploadID, appName);
                 FileStream fs = new FileStream(fileName, FileMode.Open);
                 int length = (int)fs.Length;
                 byte[] value = new byte[length];
