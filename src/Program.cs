@@ -104,8 +104,7 @@ namespace pelvovo.DeployApp
         {
             if (arguments.VSMode == false)
             {
-                string progressString = string.Format("{0, 3}%", progress) + "";
-                Console.Write(progressString);
+                Console.Write(string.Format("{0, 3}%", progress));
             }
         }      
     }
